@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using Mafi;
+using Mafi.Collections;
 using Mafi.Core;
 using Mafi.Core.Buildings.Cargo;
 using Mafi.Core.Entities.Static.Layout;
@@ -18,9 +19,12 @@ namespace CargoFlightMod
   /// </summary>
   internal static class AirportModuleValidator
   {
-    private static readonly HashSet<string> _airportModuleProtoIds;
+    private static readonly HashSet<string> _airportModuleProtoIds = new HashSet<string>
+    {
+      Ids.Buildings.ModuleUnit.ToString(), Ids.Buildings.ModuleLoose.ToString(), Ids.Buildings.ModuleFluid.ToString()
+    };
 
-    private static readonly String _airportProtoId;
+    private static readonly String _airportProtoId = Ids.Buildings.Airport.ToString();
 
     /// <summary>
     /// All game types and members are looked up by name at runtime. Any of them can stay null if
@@ -235,12 +239,13 @@ namespace CargoFlightMod
           Log.Info($"[CargoFlightMod] AirportModuleValidator: filtered {filteredSlots.Count} slots for {protoId} (airportModule={isAirportModule})");
         }
 
-        // The result is rebuilt as List<LayoutEntitySlot> converted by reflection. If no
-        // ToImmutableArray method is found on the list type, the original __result remains.
+        // The result is rebuilt as the game's Lyst<LayoutEntitySlot> and converted by reflection
+        // to the ImmutableArray that GetAvailableSlots returns. If no ToImmutableArray method is
+        // found on the list type, the original __result remains.
         var resultType = __result.GetType();
         if (_layoutEntitySlotType != null)
         {
-          var listType = typeof(List<>).MakeGenericType(_layoutEntitySlotType);
+          var listType = typeof(Lyst<>).MakeGenericType(_layoutEntitySlotType);
           var list = Activator.CreateInstance(listType);
           foreach (var s in filteredSlots)
           {

@@ -36,12 +36,14 @@ namespace CargoFlightMod
         public void Initialize(DependencyResolver resolver, bool gameWasLoaded)
         {
             ModTranslation.Initialize(Manifest.RootDirectoryPath);
-            // These patches are applied on every Initialize call; RadarRotatePatch guards itself
-            // with its own flag.
+            // These patches are applied on every Initialize call; RadarRotatePatch and the flight
+            // and module-visual patches guard themselves with their own flags.
             AirplaneFlightPatch.ApplyPatches();
             AirplaneModulePatch.ApplyPatches();
             RadarRotatePatch.ApplyPatches();
-            Log.Info("[CargoFlightMod] Initialize complete: flight + moduleVisual + radarRotate patches applied");
+            AirportModuleValidator.ApplyPatches();
+            CargoContractDiagnostics.ApplyPatches();
+            Log.Info("[CargoFlightMod] Initialize complete: flight + moduleVisual + radarRotate + slotFilter + contractDiagnostics patches applied");
         }
 
         public void RegisterPrototypes(ProtoRegistrator registrator)
