@@ -181,7 +181,7 @@ namespace CargoFlightMod
         private static string Unescape(string s)
         {
             // Only \", \\, \n and \t are converted; other escape sequences stay as written.
-            return s.Replace("\\\"", "\"").Replace("\\\\", "\\").Replace("\\n", "\n").Replace("\\t", "\t");
+            return Regex.Replace(s, @"\\([""\\nt])", m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value == "t" ? "\t" : m.Groups[1].Value);
         }
 
         /// <summary>
