@@ -24,7 +24,7 @@ namespace CargoFlightMod
       Ids.Buildings.ModuleUnit.ToString(), Ids.Buildings.ModuleLoose.ToString(), Ids.Buildings.ModuleFluid.ToString()
     };
 
-    private static readonly String _airportProtoId = Ids.Buildings.Airport.ToString();
+    private static readonly string _airportProtoId = Ids.Buildings.Airport.ToString();
 
     /// <summary>
     /// All game types and members are looked up by name at runtime. Any of them can stay null if
@@ -100,7 +100,7 @@ namespace CargoFlightMod
             getSlots,
             postfix: new HarmonyMethod(AccessTools.Method(typeof(AirportModuleValidator), nameof(GetAvailableSlotsPostfix)))
           );
-          Log.Info($"[CargoFlightMod] AirportModuleValidator patched GetAvailableSlots");
+          Log.Info("[CargoFlightMod] AirportModuleValidator patched GetAvailableSlots");
         }
         else
         {
@@ -135,13 +135,12 @@ namespace CargoFlightMod
           if (_loggedCount < 3)
           {
             _loggedCount++;
-            Log.Warning($"[CargoFlightMod] AirportModuleValidator: reflection fields not ready");
+            Log.Warning("[CargoFlightMod] AirportModuleValidator: reflection fields not ready");
           }
           return;
         }
 
-        var depotsValue = _depotsField.GetValue(__instance);
-        var depots = depotsValue as System.Collections.IEnumerable;
+        var depots = _depotsField.GetValue(__instance) as System.Collections.IEnumerable;
         if (depots == null)
           return;
 
@@ -151,19 +150,19 @@ namespace CargoFlightMod
 
         // Each entry is classified once: an airport is a depot whose proto id equals the airport
         // id. Entries without a readable Prototype are dropped and never offered slots.
-        foreach (var kvp in depots)
+        foreach (var depot in depots)
         {
-          if (kvp == null)
-            continue;
-
-          var depot = _prototypeProp?.GetValue(kvp) as Proto;
           if (depot == null)
             continue;
 
-          bool isAirport = depot.Id.ToString() == _airportProtoId;
+          var depotProto = _prototypeProp?.GetValue(depot) as Proto;
+          if (depotProto == null)
+            continue;
+
+          bool isAirport = depotProto.Id.ToString() == _airportProtoId;
           if (isAirport) airportCount++; else regularCount++;
 
-          depotEntries.Add(new KeyValuePair<object, bool>(kvp, isAirport));
+          depotEntries.Add(new KeyValuePair<object, bool>(depot, isAirport));
         }
 
         if (_loggedCount < 10)
@@ -176,7 +175,7 @@ namespace CargoFlightMod
 
         foreach (var entry in depotEntries)
         {
-          var depotKvp = entry.Key;
+          var depot = entry.Key;
           bool isAirport = entry.Value;
 
           // Airport modules skip ordinary depots and ordinary modules skip airports. When no depot
@@ -186,19 +185,17 @@ namespace CargoFlightMod
           if (!isAirportModule && isAirport)
             continue;
 
-          var boxedDepot = _prototypeProp?.GetValue(depotKvp) as Proto;
-          if (boxedDepot == null)
+          var depotProto = _prototypeProp?.GetValue(depot) as Proto;
+          if (depotProto == null)
             continue;
 
-          var modSlotsProp = boxedDepot.GetType().GetProperty("ModuleSlots");
+          var modSlotsProp = depotProto.GetType().GetProperty("ModuleSlots");
           if (modSlotsProp == null)
             continue;
 
-          var moduleSlots = modSlotsProp.GetValue(boxedDepot) as System.Collections.IEnumerable;
+          var moduleSlots = modSlotsProp.GetValue(depotProto) as System.Collections.IEnumerable;
           if (moduleSlots == null)
             continue;
-
-          var toTile = _transformProp?.GetValue(depotKvp);
 
           foreach (var slot in moduleSlots)
           {
@@ -213,7 +210,7 @@ namespace CargoFlightMod
             {
               // A slot whose position cannot be computed for this depot and module is skipped, not
               // fatal.
-              absPos = getPosM.Invoke(slot, new object[] { depotKvp, proto });
+              absPos = getPosM.Invoke(slot, new object[] { depot, proto });
             }
             catch { continue; }
 
@@ -242,7 +239,6 @@ namespace CargoFlightMod
         // The result is rebuilt as the game's Lyst<LayoutEntitySlot> and converted by reflection
         // to the ImmutableArray that GetAvailableSlots returns. If no ToImmutableArray method is
         // found on the list type, the original __result remains.
-        var resultType = __result.GetType();
         if (_layoutEntitySlotType != null)
         {
           var listType = typeof(Lyst<>).MakeGenericType(_layoutEntitySlotType);
