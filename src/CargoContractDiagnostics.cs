@@ -118,8 +118,7 @@ namespace CargoFlightMod
             try
             {
                 if (ship == null) return;
-                var proto = ship.Prototype;
-                string shipId = proto?.Id.ToString() ?? "unknown";
+                string shipId = ship.Prototype?.Id.ToString() ?? "unknown";
                 // Only prototypes whose id contains "CargoFlight_Airplane" are logged; every other
                 // ship returns here.
                 if (!shipId.Contains("CargoFlight_Airplane")) return;
@@ -147,8 +146,7 @@ namespace CargoFlightMod
             try
             {
                 if (ship == null) return;
-                var proto = ship.Prototype;
-                string shipId = proto?.Id.ToString() ?? "unknown";
+                string shipId = ship.Prototype?.Id.ToString() ?? "unknown";
                 if (!shipId.Contains("CargoFlight_Airplane")) return;
                 
                 if (ShouldLog(shipId))
@@ -172,15 +170,14 @@ namespace CargoFlightMod
                 var shipField = typeof(CargoShipContractJobProvider)
                     .GetField("Ship", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
                 if (shipField == null) return;
-                var provider = shipField.GetValue(__instance) as CargoShipV2;
-                if (provider == null) return;
+                var ship = shipField.GetValue(__instance) as CargoShipV2;
+                if (ship == null) return;
                 
-                var proto = provider.Prototype;
-                string shipId = proto?.Id.ToString() ?? "unknown";
+                string shipId = ship.Prototype?.Id.ToString() ?? "unknown";
                 if (!shipId.Contains("CargoFlight_Airplane")) return;
                 
-                var depotId = provider.AssignedDepot.HasValue ? (provider.AssignedDepot.Value.Prototype?.Id.ToString() ?? "unknown") : "none";
-                Log.Info($"[CargoFlightMod] IsDepartNowAvailable: ship={shipId}, result={__result}, depot={depotId}, isDocked={provider.IsDocked}, fuel={provider.FuelBuffer.Quantity}, needsDepart={provider.NeedsToDepart}");
+                var depotId = ship.AssignedDepot.HasValue ? (ship.AssignedDepot.Value.Prototype?.Id.ToString() ?? "unknown") : "none";
+                Log.Info($"[CargoFlightMod] IsDepartNowAvailable: ship={shipId}, result={__result}, depot={depotId}, isDocked={ship.IsDocked}, fuel={ship.FuelBuffer.Quantity}, needsDepart={ship.NeedsToDepart}");
             }
             catch {}
         }
@@ -196,18 +193,17 @@ namespace CargoFlightMod
                 var shipField = typeof(CargoShipContractJobProvider)
                     .GetField("Ship", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
                 if (shipField == null) return;
-                var provider = shipField.GetValue(__instance) as CargoShipV2;
-                if (provider == null) return;
+                var ship = shipField.GetValue(__instance) as CargoShipV2;
+                if (ship == null) return;
                 
-                var proto = provider.Prototype;
-                string shipId = proto?.Id.ToString() ?? "unknown";
+                string shipId = ship.Prototype?.Id.ToString() ?? "unknown";
                 if (!shipId.Contains("CargoFlight_Airplane")) return;
                 
                 int moduleCount = 0;
                 // A separate try means a failed enumeration still logs the rest, with whatever
                 // count was reached.
-                try { foreach (var m in provider.NonEmptyModules) moduleCount++; } catch {}
-                Log.Info($"[CargoFlightMod] HandleDocked: ship={shipId}, status={__result}, modules={moduleCount}, fuel={provider.FuelBuffer.Quantity}, departureRequested={provider.DepartureRequestedByPlayer}");
+                try { foreach (var m in ship.NonEmptyModules) moduleCount++; } catch {}
+                Log.Info($"[CargoFlightMod] HandleDocked: ship={shipId}, status={__result}, modules={moduleCount}, fuel={ship.FuelBuffer.Quantity}, departureRequested={ship.DepartureRequestedByPlayer}");
             }
             catch {}
         }
@@ -217,8 +213,7 @@ namespace CargoFlightMod
             try
             {
                 if (ship == null) return;
-                var proto = ship.Prototype;
-                string shipId = proto?.Id.ToString() ?? "unknown";
+                string shipId = ship.Prototype?.Id.ToString() ?? "unknown";
                 if (!shipId.Contains("CargoFlight_Airplane")) return;
                 
                 if (ShouldLog(shipId))
