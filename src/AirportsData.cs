@@ -27,7 +27,7 @@ namespace CargoFlightMod
         /// the Y offset.
         /// </summary>
         private static readonly RelTile2i MODULE_ORIGIN =
-            new RelTile2i(("~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~4!{4!{4!{4!{4!{4!{4!{4!{4!{4!{4!{4!{4!{4!(4)(4)   ".Length / 3 - 1) + 6, 18);
+            new RelTile2i((CORE_ROW.Length / 3 - 1) + 6, 18);
         private const int PADDING_SIZE = 16;
         private const string PADDING_TOKEN = "~~~";
         private const string LAYOUT_BASE =
@@ -73,20 +73,20 @@ namespace CargoFlightMod
             // layout.
             Predicate<LayoutTile> asInterior = x => x.Constraint == LayoutTileConstraint.None ||
                  x.Constraint.HasAnyConstraints((LayoutTileConstraint)2);
-            var paddingParams = new EntityLayoutParams(asInterior, new CustomLayoutToken[3]
+            var paddingParams = new EntityLayoutParams(asInterior, new CustomLayoutToken[]
             {
                 landToken0,
                 landToken1,
                 exteriorPaddingToken
             });
-            var paddingLayers = Enumerable.Concat(
-                Enumerable.Concat(Enumerable.Repeat(CORE_ROW, 2), new string[1]
+            var fuelRows = Enumerable.Concat(
+                Enumerable.Concat(Enumerable.Repeat(CORE_ROW, 2), new string[]
                 {
                     CORE_ROW_FUEL
                 }), Enumerable.Repeat(CORE_ROW, 2)).ToArray();
             // Rows are stacked top to bottom: 16 padding, 40 core, 5 rows with the fuel row in the
             // middle, then 16 padding in reverse. That is 77 rows in total.
-            var layout = Enumerable.Concat(Enumerable.Concat(Enumerable.Concat(CreatePadding(PADDING_SIZE, PADDING_TOKEN, LAYOUT_BASE, isReversed: false), Enumerable.Repeat(CORE_ROW, 40)), paddingLayers), CreatePadding(PADDING_SIZE, PADDING_TOKEN, LAYOUT_BASE, isReversed: true)).ToArray();
+            var layout = Enumerable.Concat(Enumerable.Concat(Enumerable.Concat(CreatePadding(PADDING_SIZE, PADDING_TOKEN, LAYOUT_BASE, isReversed: false), Enumerable.Repeat(CORE_ROW, 40)), fuelRows), CreatePadding(PADDING_SIZE, PADDING_TOKEN, LAYOUT_BASE, isReversed: true)).ToArray();
             CargoShipProto cargoShip;
             // Registration stops without an airport if the airplane proto is absent, so this must
             // run after the airplane ship is registered.
@@ -100,7 +100,7 @@ namespace CargoFlightMod
             var arrivalDuration = DurationExtensions.Seconds(8);
             var takeOffDuration = DurationExtensions.Seconds(8);
             // 10 + 30 gives an interface range of 40 tiles.
-            RelTile1f slotSize = new RelTile1f(10) + new RelTile1f(30);
+            RelTile1f interfaceRange = new RelTile1f(10) + new RelTile1f(30);
 
             var airport = registrator.CargoDepotProtoBuilder.Start(
                     ModTranslation.Get("Airport (4 modules)"),
@@ -108,7 +108,7 @@ namespace CargoFlightMod
                 .SetCost(Costs.AirportBuildings.Airport, false)
                 .Description(desc)
                 .SetSlots(MODULE_ORIGIN, 5, 9, 4)
-                .SetInterfaceRange(slotSize)
+                .SetInterfaceRange(interfaceRange)
                 .SetArrivalDepartDurations(arrivalDuration, takeOffDuration)
                 .SetCargoShipProtoId(Ids.Ships.Airplane)
                 .SetCategories(Mafi.Base.Ids.ToolbarCategories.CargoShips)
