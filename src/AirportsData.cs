@@ -73,7 +73,7 @@ namespace CargoFlightMod
             // layout.
             Predicate<LayoutTile> asInterior = x => x.Constraint == LayoutTileConstraint.None ||
                  x.Constraint.HasAnyConstraints((LayoutTileConstraint)2);
-            var paddingParams = new EntityLayoutParams(asInterior, new CustomLayoutToken[]
+            var layoutParams = new EntityLayoutParams(asInterior, new CustomLayoutToken[]
             {
                 landToken0,
                 landToken1,
@@ -112,7 +112,7 @@ namespace CargoFlightMod
                 .SetArrivalDepartDurations(arrivalDuration, takeOffDuration)
                 .SetCargoShipProtoId(Ids.Ships.Airplane)
                 .SetCategories(Mafi.Base.Ids.ToolbarCategories.CargoShips)
-                .SetLayout(paddingParams, layout)
+                .SetLayout(layoutParams, layout)
                 .SetCustomIconPath("Assets/CargoFlightMod/airport_icon.png")
                 .SetPrefabPath("Assets/CargoFlightMod/airport.prefab")
                 .BuildAndAdd();
